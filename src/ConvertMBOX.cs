@@ -73,6 +73,29 @@ namespace MailFormatConverter {
 
 		// Mbox: основной цикл конвертирования.
 		private void ConvertToMBOX() {
+			int i = 0;
+			using (MboxrdStorageReader mBox = new MboxrdStorageReader(fileNameInput, false))
+			using (MboxrdStorageWriter oFile = new MboxrdStorageWriter(fileNameOutput, false)) {
+				do {
+					using (MailMessage m = mBox.ReadNextMessage()) {
+						// поймали null в итераторе.
+						if (m == null) break;
+						// В процессе конвертирования нажата отмена.
+						if (ctoken.IsCancellationRequested) break;
+
+						if (Globals.Demo.flagDemo) {
+							RemoveFromMime(m);
+						}
+						oFile.WriteMessage(m);
+						i++;
+						progress(i * 100 / mailCount);
+						if (Globals.Demo.flagDemo) {
+							if (i >= Globals.Demo.maxMails)
+								break;
+						}
+					}
+				} while (true);			// Цикл конвертирования
+			}
 		}
 
 		// Eml: основной цикл конвертирования.

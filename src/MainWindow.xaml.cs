@@ -228,6 +228,9 @@ namespace MailFormatConverter
                 case "buttonBasket":
                     url = Globals.options.buyUrl;
                     break;
+                case "buttonHome":
+                    url = Globals.options.homeUrl;
+                    break;
 
             }
             // A blank or unmatched button name gives an empty url. The resulting exception is
@@ -269,6 +272,12 @@ namespace MailFormatConverter
 
         private void mainWindow_Drop(object sender, DragEventArgs e)
         {
+            // A dropped file opens as if chosen with Open.
+            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+            if (files != null && files.Length > 0)
+            {
+                OpenFile(files[0]);
+            }
         }
 
         #region Buttons Event Handlers
@@ -291,32 +300,56 @@ namespace MailFormatConverter
             bool? res = dlg.ShowDialog();
             if (res == true)
             {
-                // delete all data and set converter to null
-                ClearData();
-                // now we have new file to work with
-                fileNameInput = dlg.FileName;
-                statusFileName.Content = fileNameInput;
-                // get file extension
-                string ext = new FileInfo(fileNameInput).Extension;
-                switch(ext)
-                {
-                    case ".mbox":
-                    // A file with no extension is also treated as MBOX. Any other extension leaves
-                    // converter null, so Show mails and Save as do nothing.
-                    case "":
-                        converter = new ConvertMBOX(fileNameInput);
-                        break;
-                }
+                OpenFile(dlg.FileName);
+            }
+        }
+        private void OpenFile(string fileName)
+        {
+            // delete all data and set converter to null
+            ClearData();
+            // now we have new file to work with
+            fileNameInput = fileName;
+            statusFileName.Content = fileNameInput;
+            // get file extension
+            string ext = new FileInfo(fileNameInput).Extension;
+            switch(ext)
+            {
+                case ".mbox":
+                // A file with no extension is also treated as MBOX. Any other extension leaves
+                // converter null, so Show mails and Save as do nothing.
+                case "":
+                    converter = new ConvertMBOX(fileNameInput);
+                    break;
             }
         }
         private void buttonConvert_Click(object sender, RoutedEventArgs e)
         {
+            // The format is chosen in the "Save as" menu.
+            (menuSave.Items[0] as MenuItem).IsSubmenuOpen = true;
         }
         private void ButtonSendReport_Click(object sender, RoutedEventArgs e)
         {
+            // log.txt in the settings folder, as App.Main builds it; the logger keeps it open.
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.companyName, App.productName, "log.txt");
+            string log = "";
+            if (File.Exists(file))
+            {
+                using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    log = reader.ReadToEnd();
+                }
+            }
+            try
+            {
+                Process.Start("mailto:?subject=" + Uri.EscapeDataString(App.productName + " report") + "&body=" + Uri.EscapeDataString(log));
+            }
+            catch
+            { }
         }
         private void ClearData()
         {
+            converter?.Dispose();
+            converter = null;
             // Loading a blank page empties the message preview.
             webMessage.NavigateToString("<html></html>");
             treeMessages.Items.Clear();

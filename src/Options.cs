@@ -18,6 +18,7 @@ namespace MailFormatConverter {
 		string _sign;
 		string _registrationCode;
 		string _buyUrl = "https://symevik.ru/";
+		string _homeUrl = "https://symevik.ru/";
 		double _windowLeft, _windowTop, _windowWidth, _windowHeight;
 		bool _windowMaximized;
 
@@ -33,6 +34,7 @@ namespace MailFormatConverter {
 		public string sign { get { return _sign; } set { Set(ref _sign, value); } }
 		public string registrationCode { get { return _registrationCode; } set { Set(ref _registrationCode, value); } }
 		public string buyUrl { get { return _buyUrl; } set { Set(ref _buyUrl, value); } }
+		public string homeUrl { get { return _homeUrl; } set { Set(ref _homeUrl, value); } }
 		// Положение и размер главного окна.
 		public double windowLeft { get { return _windowLeft; } set { Set(ref _windowLeft, value); } }
 		public double windowTop { get { return _windowTop; } set { Set(ref _windowTop, value); } }

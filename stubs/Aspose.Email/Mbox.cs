@@ -1,8 +1,10 @@
-// Stand-in for Aspose.Email.Storage.Mbox (a paid library): mboxrd files read line by line, each
-// message parsed by MimeKit. After each message read, BaseStream.Position stands where the next
-// "From " line begins.
+// Stand-in for Aspose.Email.Storage.Mbox (a paid library): mboxrd files read and written line by
+// line, each message parsed by MimeKit. After each message read, BaseStream.Position stands where
+// the next "From " line begins.
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using MimeKit;
 
@@ -89,6 +91,41 @@ namespace Aspose.Email.Storage.Mbox {
 			while (n < line.Length && line[n] == '>')
 				n++;
 			return n;
+		}
+
+		public void Dispose() {
+			stream.Dispose();
+		}
+	}
+
+	public class MboxrdStorageWriter : IDisposable {
+		FileStream stream;
+
+		public MboxrdStorageWriter(string fileName, bool append) {
+			stream = new FileStream(fileName, append ? FileMode.Append : FileMode.Create, FileAccess.Write);
+		}
+
+		// A "From " line, the MIME text with its "From " lines quoted once more, and a blank line.
+		public void WriteMessage(MailMessage message) {
+			var sender = message.mime.From.Mailboxes.FirstOrDefault();
+			Write(string.Format(CultureInfo.InvariantCulture, "From {0} {1:ddd MMM dd HH:mm:ss yyyy}\n",
+				sender == null ? "MAILER-DAEMON" : sender.Address, message.mime.Date.UtcDateTime));
+			using (var text = new MemoryStream()) {
+				message.mime.WriteTo(text);
+				text.Position = 0;
+				byte[] line;
+				while ((line = MboxrdStorageReader.ReadLine(text)) != null) {
+					if (MboxrdStorageReader.IsFrom(line, MboxrdStorageReader.Quotes(line)))
+						stream.WriteByte((byte)'>');
+					stream.Write(line, 0, line.Length);
+				}
+			}
+			Write("\n");
+		}
+
+		void Write(string text) {
+			var bytes = Encoding.UTF8.GetBytes(text);
+			stream.Write(bytes, 0, bytes.Length);
 		}
 
 		public void Dispose() {

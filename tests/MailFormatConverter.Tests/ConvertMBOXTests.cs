@@ -98,6 +98,23 @@ public class ConvertMBOXTests {
 	}
 
 	[Fact]
+	public void SaveAsMboxIsReadBackWithTheSameMails() {
+		using (var box = new Mailbox()) {
+			string output = Path.Combine(box.folder, "out.mbox");
+			box.Save(MailConverter.FlagTypeConvert.MBOX, output);
+			Assert.Contains("\n>From the start\n", File.ReadAllText(output));
+			using (var back = new ConvertMBOX(output)) {
+				Assert.Equal(3, back.mailCount);
+				back.FillDictionaryMails(CancellationToken.None, null);
+				var list = back.GetMails(output);
+				// Cut once when saved, and once more in the list.
+				Assert.StartsWith(Mailbox.Kept(Mailbox.Kept(Mailbox.htmlSubject)), list[1].subject);
+				Assert.StartsWith(Mailbox.Kept(Mailbox.Kept(Mailbox.plainSubject)), list[2].subject);
+			}
+		}
+	}
+
+	[Fact]
 	public void DemoSavesAtMostMaxMails() {
 		using (var box = new Mailbox()) {
 			Globals.Demo.maxMails = 2;
