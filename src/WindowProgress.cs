@@ -35,9 +35,13 @@ namespace MailFormatConverter {
 			} catch(Exception e) {
 				Globals.Report("Exception in WindowProgress: " + e.ToString());
 				MessageBox.Show("Error. Send the report to developer");
+				// Saving failed: the result is false.
+				cCancel.Cancel();
 			}
-			DialogResult = !cCancel.Token.IsCancellationRequested;
+			// Cleared before DialogResult, which closes the dialog, so the Closing handler lets
+			// this close through.
 			flagClose = false;
+			DialogResult = !cCancel.Token.IsCancellationRequested;
 			Close();
 		}
 		// Процесс конвертирования.

@@ -41,14 +41,16 @@ namespace MailFormatConverter {
 			} catch(Exception e) {
 				Globals.Report("Exception in WindowProgressGetMails: " + e.ToString());
 				MessageBox.Show("Error. Send the report to developer");
+				// Reading failed: the result is false and nothing goes on with the mails.
+				cCancel.Cancel();
+				afterWork = null;
 			}
 			progressBar.IsIndeterminate = true;
-			// True only if no cancel was requested; an exception inside reading still yields true
-			// unless Cancel was pressed.
-			DialogResult = !cCancel.Token.IsCancellationRequested;
-			// Cleared before Close so the Closing handler lets this close through instead of
-			// cancelling again.
+			// Cleared before DialogResult, which closes the dialog, so the Closing handler lets
+			// this close through instead of cancelling it and resetting the result.
 			flagClose = false;
+			// True only if reading ended with no cancel and no error.
+			DialogResult = !cCancel.Token.IsCancellationRequested;
 			Close();
 			if (afterWork!=null)
 				afterWork.Invoke();
