@@ -184,6 +184,13 @@ namespace MailFormatConverter
             if (res == true)
             {
                 fileNameOutput = dlg.FileName;
+                // The open mailbox is read while the new one is written, so it is not deleted and
+                // saved over.
+                if (String.Equals(fileNameOutput, fileNameInput, StringComparison.OrdinalIgnoreCase))
+                {
+                    MessageBox.Show("The open file can't be saved over.");
+                    return;
+                }
                 // For single-file outputs the folder is also set, to the directory of the chosen
                 // file.
                 folderNameOutput = Path.GetDirectoryName(fileNameOutput);
