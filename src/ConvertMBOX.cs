@@ -198,7 +198,6 @@ namespace MailFormatConverter {
 			using (var mBox = new MboxrdStorageReader(fileNameInput, false)) {
 				long position = 0;
 				do {
-					fromLine = null;
 					using (var m = mBox.ReadNextMessage(out fromLine)) {
 						// поймали null в итераторе.
 						if (m == null) break;
@@ -213,7 +212,7 @@ namespace MailFormatConverter {
 						position = mBox.BaseStream.Position;
 						item.subject = Globals.Demo.flagDemo ? RemoveFromSubject(m.Subject) : m.Subject;
 						item.to = m.To.ToString();
-						item.@from = m.From.ToString();
+						item.from = m.From.ToString();
 						item.date = m.Date;
 						Mails.Add(item);
 						
