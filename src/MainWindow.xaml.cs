@@ -41,8 +41,7 @@ namespace MailFormatConverter
             public string GetExtension()
             {
                 // For example, "mbox" becomes "*.mbox".
-                string res = "*." + extension;
-                return res;
+                return "*." + extension;
             }
         }
 
