@@ -22,7 +22,7 @@ namespace MailFormatConverter {
 		// Обновить состояние.
 		private void ChangeProgress(int i) {
 			Dispatcher.Invoke(() => {
-				return progressBar.Value = i;
+				progressBar.Value = i;
 			});
 		}
 		// Стартовать.

@@ -26,7 +26,7 @@ namespace MailFormatConverter {
 		private void ChangeProgress(int i) {
 			// Invoke is needed because this callback runs on the worker task, not the UI thread.
 			Dispatcher.Invoke(() => {
-				return progressBar.Value = i;
+				progressBar.Value = i;
 			});
 		}
 		// Стартовать.
